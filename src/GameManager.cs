@@ -36,6 +36,13 @@ public class GameManager : MonoBehaviour
         AI.PoolManager = PoolManager;
         // Set in Awake so AI.StartGame can use these from any Start.
         AI.CompetencyManager = new AICompetencyManager(CompetenciesData);
+        AI.Events.OnCompetencyStateChange += Events_OnCompetencyStateChange;
+    }
+
+    void Events_OnCompetencyStateChange(AICompetencies competency, int oldState, int newState)
+    {
+        Slider[] sliders = { ColorSlider, ShapesSlider, AbilitySlider, AudioSlider };
+        sliders[(int)competency - 1].value = newState;
     }
 
     public void StartGame()

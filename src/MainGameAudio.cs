@@ -1,4 +1,3 @@
-using AI;
 using DG.Tweening;
 using UnityEngine;
 
@@ -9,8 +8,8 @@ public class MainGameAudio : MonoBehaviour
 	public AudioLowPassFilter filter;
 	void Awake()
 	{
-		Events.OnCompetencyStateChange += OnAudioFilter;
-		Events.OnitemPickUp += OnPickableSFX;
+		AI.Events.OnCompetencyStateChange += OnAudioFilter;
+		AI.Events.OnitemPickUp += OnPickableSFX;
 		
 		filter.cutoffFrequency = 200;
 		
@@ -20,7 +19,7 @@ public class MainGameAudio : MonoBehaviour
 			// levels up.
 			Sources[i].volume = i<1? 1 : 0;
 		}
-		Events.OnGameStarted += Events_OnGameStarted;
+		AI.Events.OnGameStarted += Events_OnGameStarted;
 	}
 	
 	
@@ -54,6 +53,6 @@ public class MainGameAudio : MonoBehaviour
 	{
 		// Random.Range with ints excludes the upper bound, so this picks SFX values 11, 12 or 13.
 		SFX r =(SFX) Random.Range(11, 14);
-		AudioManager.PlaySFX(r,scale:2, maxPitch: 1.1f,minPitch:0.9f);
+		AI.AudioManager.PlaySFX(r, 2, pitch: 0.9f, maxPitch: 1.1f);
 	}
 }

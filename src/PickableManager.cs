@@ -1,4 +1,3 @@
-using AI;
 using DG.Tweening;
 using System;
 using System.Collections;
@@ -28,16 +27,16 @@ public class PickableManager : MonoBehaviour
     const byte forbiden = 255;
     private void Awake()
     {
-        Events.OnGameStarted += Events_OnGameStarted;
-        Events.OnCompetencyStateChange += Events_OnCompetencyStateChange;
+        AI.Events.OnGameStarted += Events_OnGameStarted;
+        AI.Events.OnCompetencyStateChange += Events_OnCompetencyStateChange;
     }
     private void Events_OnCompetencyStateChange(AICompetencies arg1, int arg2, int arg3)
     {
         // Once a competency has ended, its pool is closed, which removes its items.
-        if (CompetencyManager.Competencies[arg1].IsEnded)
+        if (AI.CompetencyManager.Competencies[arg1].IsEnded)
         {
             // The pool enum is cast directly from the competency, so both enums must share values.
-            PoolManager.GetPool((PoolName)arg1).Close(true, true);
+            AI.PoolManager.GetPool((PoolName)arg1).Close(true, true);
         }
     }
 
@@ -47,7 +46,7 @@ public class PickableManager : MonoBehaviour
     }
     private void Start()
     {
-        Events.OnCellChanged+= Events_OnCellChanged;
+        AI.Events.OnCellChanged+= Events_OnCellChanged;
     }
 
 
@@ -74,7 +73,7 @@ public class PickableManager : MonoBehaviour
             data[i].Item.Transform.localScale = data[i].StartScale;
 
             data[i].Item.Transform.position = Vector3.zero;
-            Events.Fire_OnItemPickup(data[i].Competency);
+            AI.Events.Fire_OnItemPickup(data[i].Competency);
             data[i].Item.Kill();
         }
     }
@@ -104,7 +103,7 @@ public class PickableManager : MonoBehaviour
                         // Any spot with a biome gets a random item type 1 to 4 here, replacing its
                         // computed biome.
                         chunk.BiomsSpots[relChunkX, relChunkY] = (byte)UnityEngine.Random.Range(1, 5);
-                        var po = PoolManager.GetPoolable((PoolName)chunk.BiomsSpots[relChunkX, relChunkY], float.MaxValue);
+                        var po = AI.PoolManager.GetPoolable((PoolName)chunk.BiomsSpots[relChunkX, relChunkY], float.MaxValue);
                         po.Lock();
                         Action onPushBack = null;
                         // When the pool reclaims the item, its cell is cleared so it can be filled
@@ -287,14 +286,14 @@ public class PickableManager : MonoBehaviour
                                 continue;
 
                             }
-                            po = PoolManager.GetPoolable((PoolName)chunk.BiomsSpots[relChunkX, relChunkY], float.MaxValue);
+                            po = AI.PoolManager.GetPoolable((PoolName)chunk.BiomsSpots[relChunkX, relChunkY], float.MaxValue);
                             if (po == null)
                             {
                                 // If the cell's pool is empty, falls back to the first pool 1 to 4
                                 // with a free item and records that biome on the cell.
                                 for (int iForBiome = 1; iForBiome < 5; iForBiome++)
                                 {
-                                    po = PoolManager.GetPoolable((PoolName)iForBiome, float.MaxValue);
+                                    po = AI.PoolManager.GetPoolable((PoolName)iForBiome, float.MaxValue);
                                     if (po != null)
                                     {
                                         chunk.BiomsSpots[relChunkX, relChunkY] = (byte)iForBiome;
@@ -345,12 +344,12 @@ public class PickableManager : MonoBehaviour
                                 continue;
                                 
                             }  
-                            po = PoolManager.GetPoolable((PoolName)chunk.BiomsSpots[relChunkX, relChunkY], float.MaxValue);
+                            po = AI.PoolManager.GetPoolable((PoolName)chunk.BiomsSpots[relChunkX, relChunkY], float.MaxValue);
                             if (po == null)
                             {
                                 for (int iForBiome = 1; iForBiome < 5; iForBiome++)
                                 {
-                                    po = PoolManager.GetPoolable((PoolName)iForBiome, float.MaxValue);
+                                    po = AI.PoolManager.GetPoolable((PoolName)iForBiome, float.MaxValue);
                                     if (po != null)
                                     {
                                         chunk.BiomsSpots[relChunkX, relChunkY] = (byte)iForBiome;
