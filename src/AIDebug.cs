@@ -39,9 +39,9 @@ public class AIDebug : MonoBehaviour
         // inspector stops the loop after the current wait.
         while (AutoFirePickupEventDuration > 0)
         {
-            // Random.Range with int bounds excludes the max, so this picks competency values 0 to
-            // 3.
-            AI.Events.Fire_OnItemPickup((AICompetencies)Random.Range(0, 4));
+            // Random.Range with int bounds excludes the max, so this picks competency values 1 to
+            // 4.
+            AI.Events.Fire_OnItemPickup((AICompetencies)Random.Range(1, 5));
             yield return new WaitForSeconds(AutoFirePickupEventDuration);
         }
     }

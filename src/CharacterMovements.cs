@@ -56,6 +56,13 @@ public class CharacterMovements : MonoBehaviour
            // Grows the body by 0.1 per state from 0.4: state 3 gives a scale of 0.7.
            _body.localScale = Vector3.one * 0.4f + Vector3.one * 0.1f * state;
            controller.radius = 0.6f + state * 0.1f;
+           DiagonalUnlocked(state >= 1);
+           ContinuousMoveUnlocked(state >= 2);
+           JumpUnlocked(state >= 3);
+       }
+       if (comp == AICompetencies.Shapes && AI.CompetencyManager.Competencies[comp].IsEnded)
+       {
+           ThirdDimensionUnlocked(true);
        }
    }
 

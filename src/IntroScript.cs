@@ -67,8 +67,7 @@ public class IntroScript : MonoBehaviour
             case 3:
             case 5:
             case 7:
-                // 'z' is excluded from the loop, so pressing it does nothing.
-                for (int i = 'a'; i < 'z'; i++)
+                for (int i = 'a'; i <= 'z'; i++)
                 {
                     if (Input.GetKeyDown((KeyCode)i))
                     {
@@ -91,7 +90,7 @@ public class IntroScript : MonoBehaviour
                 }
 
                 //go to NextStep
-                if (Input.GetKeyDown(KeyCode.Return) && UserText.text.Length >= UserTextList[_currentUserTextIndex].Length)
+                if (Input.GetKeyDown(KeyCode.Return) && _currentTypingUserIndex >= UserTextList[_currentUserTextIndex].Length)
                 {
                     // Moves to the next scripted reply and appends the finished line to the log.
                     _currentUserTextIndex++;
