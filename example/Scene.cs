@@ -155,8 +155,9 @@ public class Scene
     public void Run(string line)
     {
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
-        int frames = words.Count > 0 && int.TryParse(words[0], out var n) ? n : 1;
-        if (words.Count > 0 && int.TryParse(words[0], out _)) words.RemoveAt(0);
+        int frames = 1;
+        if (words.Count > 0 && int.TryParse(words[0], out frames)) words.RemoveAt(0);
+        else frames = 1;
         var keys = new List<KeyCode>();
         foreach (var word in words)
         {
