@@ -179,11 +179,9 @@ public class JobTests
         // Past two cells from the last update, the column behind is cleared and the one ahead filled.
         Assert.True(play.ItemsIn(-20, -17, -20, 20) > 0);
         Assert.Equal(0, play.ItemsIn(20, 23, -20, 20));
-        for (int i = 0; i < 2; i++)
-        {
-            play.Scene.Run(1, KeyCode.RightArrow);
-            play.Scene.Run(20);
-        }
+        // The pickups may have opened continuous moves, so the key is held until the cell is reached.
+        Assert.True(play.RunUntil(() => play.Player.position.x >= 2.5f, 100, KeyCode.RightArrow));
+        play.Scene.Run(20);
         Assert.Equal(0, play.ItemsIn(-20, -17, -20, 20));
         Assert.True(play.ItemsIn(20, 23, -20, 20) > 0);
         Assert.Empty(play.Exceptions);
