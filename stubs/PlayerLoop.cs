@@ -12,6 +12,8 @@ namespace UnityEngine
     {
         public const float FrameTime = 0.02f;
         static readonly List<MonoBehaviour> _behaviours = new();
+        // Those not awoken yet, so that activating an object looks only at them.
+        static readonly List<MonoBehaviour> _asleep = new();
         static readonly List<Coroutine> _coroutines = new();
         static readonly Dictionary<(Type, string), MethodInfo> _messages = new();
         static bool _loaded;
@@ -24,6 +26,7 @@ namespace UnityEngine
         public static void Reset()
         {
             _behaviours.Clear();
+            _asleep.Clear();
             _coroutines.Clear();
             DG.Tweening.DOTween.Tweens.Clear();
             _loaded = false;
@@ -66,9 +69,9 @@ namespace UnityEngine
 
         static void AwakeActive()
         {
-            foreach (var behaviour in _behaviours.ToList())
+            foreach (var behaviour in _asleep.ToList())
             {
-                if (behaviour.Awoken || !behaviour.gameObject.activeInHierarchy || !_behaviours.Contains(behaviour)) continue;
+                if (!behaviour.gameObject.activeInHierarchy || !_asleep.Remove(behaviour)) continue;
                 behaviour.Awoken = true;
                 Send(behaviour, "Awake");
             }
@@ -79,6 +82,7 @@ namespace UnityEngine
             if (component is not MonoBehaviour behaviour) return;
             behaviour.Awoken = behaviour.Started = false;
             _behaviours.Add(behaviour);
+            _asleep.Add(behaviour);
             if (_loaded) AwakeActive();
         }
 
@@ -102,6 +106,7 @@ namespace UnityEngine
             while (gameObject.transform.childCount > 0) Destroy(gameObject.transform.GetChild(0).gameObject);
             foreach (var behaviour in gameObject.Components.OfType<MonoBehaviour>())
             {
+                _asleep.Remove(behaviour);
                 if (_behaviours.Remove(behaviour) && behaviour.Awoken) Send(behaviour, "OnDestroy");
             }
             gameObject.transform.SetParentKeepingLocal(null);
