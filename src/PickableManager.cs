@@ -111,7 +111,6 @@ public class PickableManager : MonoBehaviour
                         onPushBack =() =>
                         {
                             chunk.Items[relChunkX, relChunkY] = null;
-                            chunk.BiomsSpots[relChunkX, relChunkY] = free;
                             po.OnPushBacktoPool -= onPushBack;
                         };
                         po.OnPushBacktoPool += onPushBack;
@@ -130,9 +129,9 @@ public class PickableManager : MonoBehaviour
         List<PickItemData> itemsToPick = new();
         // Collects every item within twice NbHarversCells of the new cell for the pull-in
         // animation.
-        for (int cx = x - Character.NbHarversCells*2; cx < x + Character.NbHarversCells * 2; cx++)
+        for (int cx = x - Character.NbHarversCells*2; cx <= x + Character.NbHarversCells * 2; cx++)
         {
-            for (int cy = y - Character.NbHarversCells*2; cy < y + Character.NbHarversCells * 2; cy++)
+            for (int cy = y - Character.NbHarversCells*2; cy <= y + Character.NbHarversCells * 2; cy++)
             {
                 Chunk chunk;
 
@@ -308,7 +307,6 @@ public class PickableManager : MonoBehaviour
                             onPushBack = () =>
                             {
                                 chunk.Items[relChunkX, relChunkY] = null;
-                                chunk.BiomsSpots[relChunkX, relChunkY] = free;
                                 po.OnPushBacktoPool -= onPushBack;
                             };
                             po.OnPushBacktoPool += onPushBack;
@@ -364,7 +362,6 @@ public class PickableManager : MonoBehaviour
                             onPushBack = () =>
                             {
                                 chunk.Items[relChunkX, relChunkY] = null;
-                                chunk.BiomsSpots[relChunkX, relChunkY] = free;
                                 po.OnPushBacktoPool -= onPushBack;
                             };
                             po.OnPushBacktoPool += onPushBack;

@@ -155,34 +155,44 @@ public class JobTests
     public void PickingUp_PullsInItemsWithinReachAndMovesTheWindow()
     {
         using var play = new Play(debug: true);
-        // Fills every cell within reach of cell (1, 0): x from -1 to 2, y from -2 to 1.
-        for (int x = -1; x < 3; x++)
+        // The AI learns nothing here, so moves stay a cell a step and no competency's items vanish.
+        foreach (var competency in AI.CompetencyManager.Competencies.Values) competency.Data.PickupsPerState = 1000;
+        // Fills every cell within reach of cell (1, 0): x from -1 to 3, y from -2 to 2.
+        for (int x = -1; x < 4; x++)
         {
-            for (int y = -2; y < 2; y++)
+            for (int y = -2; y < 3; y++)
             {
                 var chunk = play.Scene.CoolGrid.GetChunkFromPos(x, y, out var corner);
                 chunk.BiomsSpots[(int)(x - corner.x), (int)(y - corner.y)] = 1;
             }
         }
         play.Scene.Pickables.SpawnFirstPickables();
-        var inReach = Enumerable.Range(-1, 4).SelectMany(x => Enumerable.Range(-2, 4).Select(y => play.ItemAt(x, y))).ToList();
+        var inReach = Enumerable.Range(-1, 5).SelectMany(x => Enumerable.Range(-2, 5).Select(y => play.ItemAt(x, y))).ToList();
         Assert.DoesNotContain(null, inReach);
         int pickups = 0;
         AI.Events.OnitemPickUp += _ => pickups++;
 
         play.Scene.Run(1, KeyCode.RightArrow);
         play.Scene.Run(30);
-        Assert.Equal(16, pickups);
-        Assert.Equal(0, play.ItemsIn(-1, 3, -2, 2));
+        Assert.Equal(25, pickups);
+        Assert.Equal(0, play.ItemsIn(-1, 4, -2, 3));
         Assert.All(inReach, po => Assert.False(po.GameObject.activeSelf));
 
         // Past two cells from the last update, the column behind is cleared and the one ahead filled.
         Assert.True(play.ItemsIn(-20, -17, -20, 20) > 0);
         Assert.Equal(0, play.ItemsIn(20, 23, -20, 20));
-        // The pickups may have opened continuous moves, so the key is held until the cell is reached.
         Assert.True(play.RunUntil(() => play.Player.position.x >= 2.5f, 100, KeyCode.RightArrow));
         play.Scene.Run(20);
         Assert.Equal(0, play.ItemsIn(-20, -17, -20, 20));
+        Assert.True(play.ItemsIn(20, 23, -20, 20) > 0);
+
+        // Cleared cells fill again when the player comes back, those first spawned and those spawned on the way.
+        Assert.True(play.RunUntil(() => play.Player.position.x <= 0.5f, 200, KeyCode.LeftArrow));
+        play.Scene.Run(20);
+        Assert.True(play.ItemsIn(-20, -17, -20, 20) > 0);
+        Assert.Equal(0, play.ItemsIn(20, 23, -20, 20));
+        Assert.True(play.RunUntil(() => play.Player.position.x >= 2.5f, 200, KeyCode.RightArrow));
+        play.Scene.Run(20);
         Assert.True(play.ItemsIn(20, 23, -20, 20) > 0);
         Assert.Empty(play.Exceptions);
     }
