@@ -33,6 +33,13 @@ public class AIDebug : MonoBehaviour
         AI.PoolManager.OnPoolingReady += PoolManager_OnPoolingReady;
     }
 
+    private void OnDestroy()
+    {
+        AI.Events.OnCompetencyStateChange -= Events_OnCompetencyStateChange;
+        AI.Events.OnitemPickUp -= Events_OnitemPickUp;
+        AI.Events.OnGameStarted -= Events_OnGameStarted;
+    }
+
     private IEnumerator FirePickupEvent()
     {
         // Loops for as long as the interval stays positive; setting it to zero or below in the

@@ -15,6 +15,10 @@ public class CameraController : MonoBehaviour
         _cameraBehaviour.enabled = _is3d;
         AI.Events.OnEndGame += Handle_OnEndGame;
     }
+    private void OnDestroy()
+    {
+        AI.Events.OnEndGame -= Handle_OnEndGame;
+    }
     private void Update()
     {
         // In 2D mode the camera is forced every frame to look straight down.

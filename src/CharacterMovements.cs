@@ -46,6 +46,12 @@ public class CharacterMovements : MonoBehaviour
        ThirdDimensionUnlocked(false);
    }
 
+   private void OnDestroy()
+   {
+       AI.Events.OnGameStarted -= Events_OnGameStarted;
+       AI.Events.OnCompetencyStateChange -= Events_OnCompetencyStateChange;
+   }
+
    void Events_OnCompetencyStateChange(AICompetencies comp, int old, int state)
    {
        if (comp == AICompetencies.Ability)

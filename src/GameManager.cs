@@ -39,6 +39,11 @@ public class GameManager : MonoBehaviour
         AI.Events.OnCompetencyStateChange += Events_OnCompetencyStateChange;
     }
 
+    private void OnDestroy()
+    {
+        AI.Events.OnCompetencyStateChange -= Events_OnCompetencyStateChange;
+    }
+
     void Events_OnCompetencyStateChange(AICompetencies competency, int oldState, int newState)
     {
         Slider[] sliders = { ColorSlider, ShapesSlider, AbilitySlider, AudioSlider };

@@ -21,6 +21,13 @@ public class MainGameAudio : MonoBehaviour
 		}
 		AI.Events.OnGameStarted += Events_OnGameStarted;
 	}
+
+	void OnDestroy()
+	{
+		AI.Events.OnCompetencyStateChange -= OnAudioFilter;
+		AI.Events.OnitemPickUp -= OnPickableSFX;
+		AI.Events.OnGameStarted -= Events_OnGameStarted;
+	}
 	
 	
 

@@ -48,6 +48,12 @@ public class PickableManager : MonoBehaviour
     {
         AI.Events.OnCellChanged+= Events_OnCellChanged;
     }
+    private void OnDestroy()
+    {
+        AI.Events.OnGameStarted -= Events_OnGameStarted;
+        AI.Events.OnCompetencyStateChange -= Events_OnCompetencyStateChange;
+        AI.Events.OnCellChanged -= Events_OnCellChanged;
+    }
 
 
     IEnumerator PickItem(List<PickItemData> data)

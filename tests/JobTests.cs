@@ -268,6 +268,12 @@ public class JobTests
         var typing = Assert.Single(sources.Where(po => po.IsOut).Select(po => po.AudioSource).Except(pickupSounds));
         Assert.InRange(typing.volume, 0.5f, 0.8f);
         Assert.InRange(typing.pitch, 0.2f, 0.8f);
+
+        // A destroyed music object no longer hears the Audio competency.
+        Object.Destroy(play.Scene.Music.gameObject);
+        AI.Events.Fire_OnCompetencyStateChange(AICompetencies.Audio, 0, 2);
+        play.Scene.Run(110);
+        Assert.Equal(new[] { 1f, 0f, 0f, 0f }, play.Scene.Music.Sources.Select(s => s.volume));
         Assert.Empty(play.Exceptions);
     }
 
