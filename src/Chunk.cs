@@ -32,9 +32,10 @@ public class Chunk
 		// Neighbouring chunks are spaced Size-1 apart so edge vertices overlap; e.g. Size 100,
 		// coord (2,0) gives (198,0).
 		_pos = coord * creationData.Size - coord;
-		// creationData is a struct copy, so this offset only feeds the noise calls below, shifting
-		// them to this chunk's world position.
+		// creationData is a struct copy, so this offset changes only this chunk's data: it shifts
+		// the noise calls below to its world position and is kept for GetCurrentData.
 		creationData.Offset = _pos;
+		_chunkCreationData = creationData;
 		_bounds = new Bounds(_pos, Vector2.one * creationData.Size);
 		Vector3 pos = new Vector3(_pos.x, 0f, _pos.y);
 		_go = new GameObject("GridElement " + parent.childCount);
@@ -42,8 +43,6 @@ public class Chunk
 		_mr = _go.AddComponent<MeshRenderer>();
 		_mc = _go.AddComponent<MeshCollider>();
 		var hP = GeneratedNoise.GenerateNoiseMap(creationData.Size , creationData.Size, creationData.Seed, creationData.Scale, creationData.Octave, creationData.Persistance, creationData.Lacunarity, creationData.Offset);
-		// Writes into the field struct, not creationData, so GetCurrentData returns noise and
-		// vertices but default size and seed.
 		_chunkCreationData.Noise = hP;
 		_mf.mesh = MeshManagement.MeshCreator.GenerateMesh(ref hP, creationData.Curve, creationData.HeightMultiplier);
 
