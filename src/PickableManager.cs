@@ -30,13 +30,13 @@ public class PickableManager : MonoBehaviour
         AI.Events.OnGameStarted += Events_OnGameStarted;
         AI.Events.OnCompetencyStateChange += Events_OnCompetencyStateChange;
     }
-    private void Events_OnCompetencyStateChange(AICompetencies arg1, int arg2, int arg3)
+    private void Events_OnCompetencyStateChange(AICompetencies competency, int oldState, int newState)
     {
         // Once a competency has ended, its pool is closed, which removes its items.
-        if (AI.CompetencyManager.Competencies[arg1].IsEnded)
+        if (AI.CompetencyManager.Competencies[competency].IsEnded)
         {
             // The pool enum is cast directly from the competency, so both enums must share values.
-            AI.PoolManager.GetPool((PoolName)arg1).Close(true, true);
+            AI.PoolManager.GetPool((PoolName)competency).Close(true, true);
         }
     }
 
