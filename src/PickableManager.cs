@@ -93,9 +93,9 @@ public class PickableManager : MonoBehaviour
         int cx = 0;
         int cy = 0;
 
-        for (int x = (int)(cx - PickablesRadius); x < cx + PickablesRadius; x++)
+        for (int x = cx - PickablesRadius; x < cx + PickablesRadius; x++)
         {
-            for (int y = (int)(cy - PickablesRadius); y < cy + PickablesRadius; y++)
+            for (int y = cy - PickablesRadius; y < cy + PickablesRadius; y++)
             {
                 Chunk chunk = CoolGrid.GetChunkFromPos(x, y, out Vector2 cPos);
                 int relChunkX = (int)(x - cPos.x);
@@ -120,7 +120,7 @@ public class PickableManager : MonoBehaviour
                             po.OnPushBacktoPool -= onPushBack;
                         };
                         po.OnPushBacktoPool += onPushBack;
-                        Vector3 pos = new Vector3((float)x, 0, (float)y);
+                        Vector3 pos = new Vector3(x, 0, y);
                         po.Transform.position = pos;
                         po.Transform.localEulerAngles = new Vector3(po.Transform.localEulerAngles.x, UnityEngine.Random.Range(0f, 359f), po.Transform.localEulerAngles.z);
                         chunk.Items[relChunkX, relChunkY] = po;
@@ -139,9 +139,7 @@ public class PickableManager : MonoBehaviour
         {
             for (int cy = y - Character.NbHarversCells*2; cy <= y + Character.NbHarversCells * 2; cy++)
             {
-                Chunk chunk;
-
-                chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
+                Chunk chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
                 int relChunkX = (int)(cx - cPos.x);
                 int relChunkY = (int)(cy - cPos.y);
                 try 
@@ -169,7 +167,7 @@ public class PickableManager : MonoBehaviour
 
         // The spawn window only moves once the player has travelled more than
         // maxDistanceToProcessPickables cells from the last update.
-        if(Vector2.Distance(new Vector2((float)x,(float)y),new Vector2((float)lastX, (float)lastY))> maxDistanceToProcessPickables)
+        if(Vector2.Distance(new Vector2(x,y),new Vector2(lastX, lastY))> maxDistanceToProcessPickables)
         {
             int dx = x - lastX;
             int dy = y - lastY;
@@ -187,31 +185,29 @@ public class PickableManager : MonoBehaviour
             // lastX 0, x 3 clears columns -20 to -18.
             if(x > lastX)
             {
-                minX = (int)(lastX - PickablesRadius);
-                maxX = (int)(lastX - PickablesRadius + absDx);
+                minX = lastX - PickablesRadius;
+                maxX = lastX - PickablesRadius + absDx;
             }
             else
             {
-                minX = (int)(lastX + PickablesRadius - absDx);
-                maxX = (int)(lastX + PickablesRadius);
+                minX = lastX + PickablesRadius - absDx;
+                maxX = lastX + PickablesRadius;
             }
             if(y > lastY)
             {
-                minY = (int)(lastY - PickablesRadius);
-                maxY = (int)(lastY - PickablesRadius + absDy);
+                minY = lastY - PickablesRadius;
+                maxY = lastY - PickablesRadius + absDy;
             }
             else
             {
-                minY = (int)(lastY + PickablesRadius - absDy);
-                maxY = (int)(lastY + PickablesRadius);
+                minY = lastY + PickablesRadius - absDy;
+                maxY = lastY + PickablesRadius;
             }
             for (int cx = minX; cx < maxX; cx++)
             {
-                for (int cy = (int)(lastY-PickablesRadius); cy < lastY+ PickablesRadius; cy++)
+                for (int cy = lastY-PickablesRadius; cy < lastY+ PickablesRadius; cy++)
                 {
-                    Chunk chunk;
-
-                    chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
+                    Chunk chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
                     int relChunkX = (int)(cx - cPos.x);
                     int relChunkY = (int)(cy - cPos.y);
                     try
@@ -227,11 +223,9 @@ public class PickableManager : MonoBehaviour
             }
             for (int cy = minY; cy < maxY; cy++)
             {
-                for (int cx = (int)(lastX - PickablesRadius); cx < lastX + PickablesRadius; cx++)
+                for (int cx = lastX - PickablesRadius; cx < lastX + PickablesRadius; cx++)
                 {
-                    Chunk chunk;
-
-                    chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
+                    Chunk chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
                     int relChunkX = (int)(cx - cPos.x);
                     int relChunkY = (int)(cy - cPos.y);
                     try
@@ -251,32 +245,31 @@ public class PickableManager : MonoBehaviour
             // columns 20 to 22.
             if (x > lastX)
             {
-                minX = (int)(lastX + PickablesRadius);
-                maxX = (int)(lastX + PickablesRadius+absDx);
+                minX = lastX + PickablesRadius;
+                maxX = lastX + PickablesRadius+absDx;
             }
             else
             {
-                minX = (int)(lastX - PickablesRadius - absDx);
-                maxX = (int)(lastX - PickablesRadius);
+                minX = lastX - PickablesRadius - absDx;
+                maxX = lastX - PickablesRadius;
             }
             if (y > lastY)
             {
-                minY = (int)(lastY + PickablesRadius);
-                maxY = (int)(lastY + PickablesRadius + absDy);
+                minY = lastY + PickablesRadius;
+                maxY = lastY + PickablesRadius + absDy;
             }
             else
             {
-                minY = (int)(lastY - PickablesRadius - absDy);
-                maxY = (int)(lastY - PickablesRadius);
+                minY = lastY - PickablesRadius - absDy;
+                maxY = lastY - PickablesRadius;
             }
             for (int cx = minX; cx < maxX; cx++)
             {
                 
-                for (int cy = (int)(y - PickablesRadius); cy < y + PickablesRadius; cy++)
+                for (int cy = y - PickablesRadius; cy < y + PickablesRadius; cy++)
                 {
-                    Chunk chunk;
                     PoolableObject po;
-                    chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
+                    Chunk chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
                     int relChunkX = (int)(cx - cPos.x);
                     int relChunkY = (int)(cy - cPos.y);
 
@@ -316,7 +309,7 @@ public class PickableManager : MonoBehaviour
                                 po.OnPushBacktoPool -= onPushBack;
                             };
                             po.OnPushBacktoPool += onPushBack;
-                            Vector3 pos = new Vector3((float)cx, 0, (float)cy);
+                            Vector3 pos = new Vector3(cx, 0, cy);
                             po.Transform.position = pos;
                             po.Transform.localEulerAngles = new Vector3(po.Transform.localEulerAngles.x, UnityEngine.Random.Range(0f, 359f), po.Transform.localEulerAngles.z);
                             chunk.Items[relChunkX, relChunkY] = po;
@@ -330,11 +323,10 @@ public class PickableManager : MonoBehaviour
             for (int cy = minY; cy < maxY; cy++)
             {
 
-                for (int cx = (int)(x - PickablesRadius); cx < x + PickablesRadius; cx++)
+                for (int cx = x - PickablesRadius; cx < x + PickablesRadius; cx++)
                 {
-                    Chunk chunk;
                     PoolableObject po;
-                    chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
+                    Chunk chunk = CoolGrid.GetChunkFromPos(cx, cy, out Vector2 cPos);
                     int relChunkX = (int)(cx - cPos.x);
                     int relChunkY = (int)(cy - cPos.y);
 
@@ -371,7 +363,7 @@ public class PickableManager : MonoBehaviour
                                 po.OnPushBacktoPool -= onPushBack;
                             };
                             po.OnPushBacktoPool += onPushBack;
-                            Vector3 pos = new Vector3((float)cx, 0, (float)cy);
+                            Vector3 pos = new Vector3(cx, 0, cy);
                             po.Transform.position = pos;
                             po.Transform.localEulerAngles = new Vector3(po.Transform.localEulerAngles.x, UnityEngine.Random.Range(0f, 359f), po.Transform.localEulerAngles.z);
                             chunk.Items[relChunkX, relChunkY] = po;
