@@ -42,28 +42,28 @@ public class Chunk
 		_mf = _go.AddComponent<MeshFilter>();
 		_mr = _go.AddComponent<MeshRenderer>();
 		_mc = _go.AddComponent<MeshCollider>();
-		var hP = GeneratedNoise.GenerateNoiseMap(creationData.Size , creationData.Size, creationData.Seed, creationData.Scale, creationData.Octave, creationData.Persistance, creationData.Lacunarity, creationData.Offset);
-		_chunkCreationData.Noise = hP;
-		_mf.mesh = MeshManagement.MeshCreator.GenerateMesh(ref hP, creationData.Curve, creationData.HeightMultiplier);
+		var heightMap = GeneratedNoise.GenerateNoiseMap(creationData.Size , creationData.Size, creationData.Seed, creationData.Scale, creationData.Octave, creationData.Persistance, creationData.Lacunarity, creationData.Offset);
+		_chunkCreationData.Noise = heightMap;
+		_mf.mesh = MeshManagement.MeshCreator.GenerateMesh(ref heightMap, creationData.Curve, creationData.HeightMultiplier);
 
 		BiomsSpots = new byte[creationData.Size, creationData.Size]; DoneSpots = new byte[creationData.Size, creationData.Size];
 		// Two more maps with shifted seeds and scales act as heat and precipitation for the biome
 		// choice.
-		var hPL = GeneratedNoise.GenerateNoiseMap(creationData.Size, creationData.Size, creationData.Seed+10, creationData.Scale*1.5f, creationData.Octave, creationData.Persistance, creationData.Lacunarity, creationData.Offset);
-		var hPLL = GeneratedNoise.GenerateNoiseMap(creationData.Size, creationData.Size, creationData.Seed + 20, creationData.Scale / 1.5f, creationData.Octave, creationData.Persistance, creationData.Lacunarity, creationData.Offset);
+		var heatMap = GeneratedNoise.GenerateNoiseMap(creationData.Size, creationData.Size, creationData.Seed+10, creationData.Scale*1.5f, creationData.Octave, creationData.Persistance, creationData.Lacunarity, creationData.Offset);
+		var precipitationMap = GeneratedNoise.GenerateNoiseMap(creationData.Size, creationData.Size, creationData.Seed + 20, creationData.Scale / 1.5f, creationData.Octave, creationData.Persistance, creationData.Lacunarity, creationData.Offset);
 		for (int x = 0; x < creationData.Size; x++)
 		{
 			for (int y = 0; y < creationData.Size; y++)
 			{
 				// High terrain above 0.2 skips the biome table and gets biome 1 on about 15% of
 				// cells, otherwise 0 (no item).
-				if (hP[x,y] > 0.2f)
+				if (heightMap[x,y] > 0.2f)
 				{
 					BiomsSpots[x, y] = UnityEngine.Random.Range(0, 100) < 15 ? (byte)1 : (byte)0;
 					continue;
 				}
-				float heat = hPL[x, y];
-				float precipitaion = hPLL[x, y];
+				float heat = heatMap[x, y];
+				float precipitaion = precipitationMap[x, y];
 				// Thresholds are checked in order and the first match wins, so the bands widen
 				// from biome 1 to 4; anything hotter or wetter falls through to the 15% rule.
 				if (heat < 0.2f && precipitaion < 0.2f)
