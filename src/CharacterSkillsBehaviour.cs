@@ -12,8 +12,8 @@ public class CharacterSkillsBehaviour : MonoBehaviour
     void Start()
     {
         // Random start offsets give each sphere its own noise pattern.
-        _perlinNoiseX = Random.Range(-50f, RANDOM_NOISE_START_MAX);
-        _perlinNoiseY = Random.Range(-50f, RANDOM_NOISE_START_MAX);
+        _perlinNoiseX = Random.Range(-RANDOM_NOISE_START_MAX, RANDOM_NOISE_START_MAX);
+        _perlinNoiseY = Random.Range(-RANDOM_NOISE_START_MAX, RANDOM_NOISE_START_MAX);
         transform.position = _target.position + Random.onUnitSphere * Mathf.Lerp(0.5f, 0.8f, Mathf.PerlinNoise(_perlinNoiseX, _perlinNoiseY));
         _lineRenderer.positionCount = 2;
         _lineRenderer.SetPosition(0, _target.position);
@@ -24,16 +24,16 @@ public class CharacterSkillsBehaviour : MonoBehaviour
     void Update()
     {
         // Perlin output lies roughly in 0..1; it is reused as orbit speed and radius factor.
-        var _perlinNoiseZ = Mathf.PerlinNoise(_perlinNoiseX, _perlinNoiseY);
+        var perlinNoiseZ = Mathf.PerlinNoise(_perlinNoiseX, _perlinNoiseY);
         Vector3 axis = Vector3.zero;
         // Remapped to -1..1 so the rotation axis can point any way.
-        axis.x = _perlinNoiseZ * 2 - 1;
+        axis.x = perlinNoiseZ * 2 - 1;
         axis.y = Mathf.PerlinNoise(_perlinNoiseX + 3, _perlinNoiseY - 3) * 2 - 1;
         axis.z = Mathf.PerlinNoise(_perlinNoiseX - 4, _perlinNoiseY + 10) * 2 - 1;
 
-        transform.RotateAround(_target.position, axis, 75f * Time.deltaTime * _perlinNoiseZ);
+        transform.RotateAround(_target.position, axis, 75f * Time.deltaTime * perlinNoiseZ);
         // Keeps the sphere at 1.25 to 2.0 from the parent origin as noise changes.
-        transform.localPosition = transform.localPosition.normalized * 2.5f * Mathf.Lerp(0.5f, 0.8f, _perlinNoiseZ);
+        transform.localPosition = transform.localPosition.normalized * 2.5f * Mathf.Lerp(0.5f, 0.8f, perlinNoiseZ);
 
         _lineRenderer.SetPosition(0, _target.position);
         _lineRenderer.SetPosition(1, transform.position);
