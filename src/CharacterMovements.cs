@@ -58,7 +58,7 @@ public class CharacterMovements : MonoBehaviour
        {
            // Integer result of (state + 2) / 2: state 0 or 1 gives 1 cell, 2 or 3 gives 2, 4 gives
            // 3.
-           NbHarversCells = (int)((state + 2) / 2f);
+           NbHarversCells = (state + 2) / 2;
            // Grows the body by 0.1 per state from 0.4: state 3 gives a scale of 0.7.
            _body.localScale = Vector3.one * 0.4f + Vector3.one * 0.1f * state;
            controller.radius = 0.6f + state * 0.1f;
